@@ -90,7 +90,7 @@ namespace AppServer
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             ValidarSesion();
-            string sql = string.IsNullOrEmpty(CommandText) ? "SELECT * FROM " + ProviderName : CommandText;
+            string sql = CommandText == "" ? "SELECT * FROM " + ProviderName : CommandText;
             object[] filas = Consultar(sql, Params, Count);
             RecsOut = filas.Length;
             return filas;
