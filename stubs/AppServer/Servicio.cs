@@ -50,9 +50,14 @@ namespace AppServer
             }
         }
 
+        private object[] PrimeraColumna(string sql, object valor)
+        {
+            return Consultar(sql, new[] { valor }).Select(f => ((object[])f)[0]).ToArray();
+        }
+
         private object[] Columnas(string proveedor)
         {
-            return Consultar("SELECT name FROM pragma_table_info(?1)", new object[] { proveedor }).Select(f => ((object[])f)[0]).ToArray();
+            return PrimeraColumna("SELECT name FROM pragma_table_info(?1)", proveedor);
         }
 
         private void ValidarSesion()
@@ -105,8 +110,7 @@ namespace AppServer
         public object AS_GetProviderNames()
         {
             ValidarSesion();
-            object[] filas = Consultar("SELECT name FROM sqlite_master WHERE type = ?1 ORDER BY name", new object[] { "table" });
-            return string.Join(",", filas.Select(f => ((object[])f)[0]));
+            return string.Join(",", PrimeraColumna("SELECT name FROM sqlite_master WHERE type = ?1 ORDER BY name", "table"));
         }
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)

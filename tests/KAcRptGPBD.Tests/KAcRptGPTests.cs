@@ -19,10 +19,16 @@ namespace KAcRptGPBD.Tests
         private static readonly int Puerto = Servidor.Iniciar(0, 600);
         private static readonly int PuertoInactivo = Servidor.Iniciar(0, 1);
 
-        private static KAcRptGP Conectar(int puerto, string usuario = "ana")
+        private static KAcRptGP Unir(int puerto)
         {
             KAcRptGP servidor = new KAcRptGP();
             servidor.Set_Appserver("localhost", puerto.ToString());
+            return servidor;
+        }
+
+        private static KAcRptGP Conectar(int puerto, string usuario = "ana")
+        {
+            KAcRptGP servidor = Unir(puerto);
             object datos;
             string error;
             servidor.ProgramLogin(new object[] { usuario, "clave" }, out datos, out error);
@@ -40,8 +46,7 @@ namespace KAcRptGPBD.Tests
         [Fact]
         public void ProgramLogin_LetsInRefusesEmptyUserAndReportsNoConnection()
         {
-            KAcRptGP servidor = new KAcRptGP();
-            servidor.Set_Appserver("localhost", Puerto.ToString());
+            KAcRptGP servidor = Unir(Puerto);
             object datos;
             string error;
             Assert.Equal(1, servidor.ProgramLogin(new object[] { "", "clave" }, out datos, out error));
@@ -192,16 +197,14 @@ namespace KAcRptGPBD.Tests
         [Fact]
         public void BuscarFechaServidor_GivesServerNow()
         {
-            KAcRptGP servidor = new KAcRptGP();
-            servidor.Set_Appserver("localhost", Puerto.ToString());
+            KAcRptGP servidor = Unir(Puerto);
             Assert.InRange(servidor.BuscarFechaServidor(), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
         }
 
         [Fact]
         public void ServiceFault_ReachesCallerWithItsOwnText()
         {
-            KAcRptGP servidor = new KAcRptGP();
-            servidor.Set_Appserver("localhost", Puerto.ToString());
+            KAcRptGP servidor = Unir(Puerto);
             object datos;
             COMException ex = Assert.Throws<COMException>(() => servidor.Generic(new object[] { 1 }, out datos));
             Assert.Equal("No se ha iniciado sesión en el servidor de aplicaciones", ex.Message);
