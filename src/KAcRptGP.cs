@@ -18,7 +18,7 @@ namespace KAcRptGPBD
     {
         /// <summary>
         /// Replaced wholesale by Set_Appserver, so a reconnect swaps in a new channel; the old one
-        /// is neither closed nor aborted there.
+        /// is aborted there.
         /// </summary>
         private ServiceReference.IKAcRptGPWCF com;
         /// <summary>
@@ -36,12 +36,13 @@ namespace KAcRptGPBD
         private string g_valueB;
 
         /// <summary>
-        /// On a communication fault or timeout this reconnects, logs in again and retries once; a
-        /// second failure inside the catch propagates uncaught by these handlers.
+        /// On a communication fault this reconnects, logs in again and retries once; a second
+        /// failure inside the catch propagates uncaught by these handlers. A timeout is reported
+        /// with the fixed inactivity text.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object resultado, resultadoComunicacion, resultadoTiempo;
+            object resultado, resultadoComunicacion;
             try
             {
                 resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -61,11 +62,10 @@ namespace KAcRptGPBD
                 resultadoComunicacion = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return resultadoComunicacion == null ? DBNull.Value : resultadoComunicacion;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                resultadoTiempo = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return resultadoTiempo == null ? DBNull.Value : resultadoTiempo;
+                // The server may have applied the update already, so it is not sent again.
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -508,8 +508,8 @@ namespace KAcRptGPBD
 
 
         /// <summary>
-        /// The cast is repeated inside each retry branch because the first one is scoped to the try
-        /// block.
+        /// The cast is repeated inside the retry branch because the first one is scoped to the try
+        /// block. A timeout is not retried, as the statement may have run already.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -534,14 +534,10 @@ namespace KAcRptGPBD
                 pDataOUT = (object)pDataOUT_temp;
                 return lint_resultado;
             }
-            catch (TimeoutException)
+            catch (TimeoutException Err)
             {
-                InicializaServer();
-                object[] pDataIN_temp = (object[])pDataIN;
-                object[] pDataOUT_temp;
-                int lint_resultado = com.EjecutarSQL(pDataIN_temp, out pDataOUT_temp, out pStError);
-                pDataOUT = (object)pDataOUT_temp;
-                return lint_resultado;
+                // The server may have run the statement already, so it is not sent again.
+                throw new COMException(Err.GetType().FullName + Message);
             }
             catch (Exception Err)
             {
@@ -558,14 +554,15 @@ namespace KAcRptGPBD
         
         # region Métodos
         /// <summary>
-        /// Rebuilds the channel and repeats the stored login. A login result of 1 is treated as
-        /// failure and raised with the service's error text. Before the first Set_Appserver and
+        /// Rebuilds the channel and repeats the stored login. A login result of 1, or a connection
+        /// failure (reported by ProgramLogin as 0 with 0 as its out data), is treated as failure
+        /// and raised with the error text. Before the first Set_Appserver and
         /// ProgramLogin the stored values are null.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             {
                 throw new COMException(g_Txterror);
             }
@@ -579,6 +576,11 @@ namespace KAcRptGPBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
 
             // The constructor arguments are passed through unchanged to ServiceWrapper.
             com = new ServiceWrapper<ServiceReference.IKAcRptGPWCF>(valueA, valueB).Channel;

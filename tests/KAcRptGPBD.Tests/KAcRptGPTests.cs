@@ -1,7 +1,9 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
 using AppServer;
 using KAcRptGPBD;
@@ -235,6 +237,29 @@ namespace KAcRptGPBD.Tests
             // The stored login data is refused again, and the refusal's text reaches the caller.
             ex = Assert.Throws<COMException>(() => rechazado.AS_GetRecords("salidas", -1, out recs, 0, "", ref parametros, ref owner));
             Assert.Equal("Usuario y contraseña son obligatorios", ex.Message);
+        }
+
+        [Fact]
+        public void TimedOutUpdates_AreNotSentAgain()
+        {
+            KAcRptGP updates = Conectar(Puerto), sql = Conectar(Puerto);
+            // Each insert into lenta keeps the server busy for seconds, longer than the calls wait.
+            Sql(sql, "CREATE TABLE lentas (id)");
+            Sql(sql, "CREATE VIEW lenta AS SELECT id FROM lentas");
+            Sql(sql, "CREATE TRIGGER lenta_alta INSTEAD OF INSERT ON lenta BEGIN INSERT INTO lentas SELECT NEW.id FROM (WITH RECURSIVE c(n) AS (SELECT 1 UNION ALL SELECT n + 1 FROM c WHERE n < 10000000) SELECT max(n) FROM c); END");
+            foreach (KAcRptGP servidor in new[] { updates, sql })
+            {
+                ((IContextChannel)typeof(KAcRptGP).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(servidor)).OperationTimeout = TimeSpan.FromSeconds(1);
+            }
+
+            int errores;
+            object owner = null, datos;
+            string error;
+            COMException ex = Assert.Throws<COMException>(() => updates.AS_ApplyUpdates("lenta", new object[] { new object[] { 1 } }, 0, out errores, ref owner));
+            Assert.Equal("System.TimeoutException" + Inactividad, ex.Message);
+            ex = Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "INSERT INTO lenta VALUES (2)" }, out datos, out error));
+            Assert.Equal("System.TimeoutException" + Inactividad, ex.Message);
+            Assert.Equal(new object[] { new object[] { 1L }, new object[] { 2L } }, Sql(Conectar(Puerto), "SELECT id FROM lentas ORDER BY id"));
         }
 
         [Fact]
