@@ -65,7 +65,7 @@ namespace KAcRptGPBD
             catch (TimeoutException ex)
             {
                 // The server may have applied the update already, so it is not sent again.
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -166,9 +166,7 @@ namespace KAcRptGPBD
             }
             catch (TimeoutException Err)
             {
-                // Message is the class field with the fixed inactivity text, not the exception's
-                // own message.
-                throw new COMException(Err.GetType().FullName + Message);
+                throw new COMException(Err.GetType().FullName + MensajeInactividad);
             }
 
             catch (Exception Err)
@@ -194,7 +192,7 @@ namespace KAcRptGPBD
             }
             catch (TimeoutException Err)
             {
-                throw new COMException(Err.GetType().FullName + Message);
+                throw new COMException(Err.GetType().FullName + MensajeInactividad);
             }
             catch (Exception Err)
             {
@@ -220,7 +218,7 @@ namespace KAcRptGPBD
             }
             catch (TimeoutException Err)
             {
-                throw new COMException(Err.GetType().FullName + Message);
+                throw new COMException(Err.GetType().FullName + MensajeInactividad);
             }
             catch (Exception Err)
             {
@@ -246,7 +244,7 @@ namespace KAcRptGPBD
             }
             catch (TimeoutException Err)
             {
-                throw new COMException(Err.GetType().FullName + Message);
+                throw new COMException(Err.GetType().FullName + MensajeInactividad);
             }
             catch (Exception Err)
             {
@@ -274,7 +272,7 @@ namespace KAcRptGPBD
             }
             catch (TimeoutException Err)
             {
-                throw new COMException(Err.GetType().FullName + Message);
+                throw new COMException(Err.GetType().FullName + MensajeInactividad);
             }
             catch (Exception Err)
             {
@@ -354,11 +352,11 @@ namespace KAcRptGPBD
             }
             catch (CommunicationException Err)
             {
-                throw new COMException(Err.GetType().FullName + Message);
+                throw new COMException(Err.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException Err)
             {
-                throw new COMException(Err.GetType().FullName + Message);
+                throw new COMException(Err.GetType().FullName + MensajeInactividad);
             }
             catch (Exception Err)
             {
@@ -380,11 +378,11 @@ namespace KAcRptGPBD
             }
             catch (CommunicationException Err)
             {
-                throw new COMException(Err.GetType().FullName + "  " + Message);
+                throw new COMException(Err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException Err)
             {
-                throw new COMException(Err.GetType().FullName + "  " + Message);
+                throw new COMException(Err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception Err)
             {
@@ -404,11 +402,11 @@ namespace KAcRptGPBD
             }
             catch (CommunicationException Err)
             {
-                throw new COMException(Err.GetType().FullName + "  " + Message);
+                throw new COMException(Err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException Err)
             {
-                throw new COMException(Err.GetType().FullName + "  " + Message);
+                throw new COMException(Err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception Err)
             {
@@ -434,11 +432,11 @@ namespace KAcRptGPBD
             }
             catch (CommunicationException Err)
             {
-                throw new COMException(Err.GetType().FullName + "  " + Message);
+                throw new COMException(Err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException Err)
             {
-                throw new COMException(Err.GetType().FullName + "  " + Message);
+                throw new COMException(Err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception Err)
             {
@@ -465,11 +463,11 @@ namespace KAcRptGPBD
             }
             catch (CommunicationException Err)
             {
-                throw new COMException(Err.GetType().FullName + "  " + Message);
+                throw new COMException(Err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException Err)
             {
-                throw new COMException(Err.GetType().FullName + "  " + Message);
+                throw new COMException(Err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception Err)
             {
@@ -494,11 +492,11 @@ namespace KAcRptGPBD
             }
             catch (CommunicationException Err)
             {
-                throw new COMException(Err.GetType().FullName + "  " + Message);
+                throw new COMException(Err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException Err)
             {
-                throw new COMException(Err.GetType().FullName + "  " + Message);
+                throw new COMException(Err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception Err)
             {
@@ -537,7 +535,7 @@ namespace KAcRptGPBD
             catch (TimeoutException Err)
             {
                 // The server may have run the statement already, so it is not sent again.
-                throw new COMException(Err.GetType().FullName + Message);
+                throw new COMException(Err.GetType().FullName + MensajeInactividad);
             }
             catch (Exception Err)
             {
@@ -548,7 +546,7 @@ namespace KAcRptGPBD
         /// <summary>
         /// Used as the error text for timeouts and communication faults in calls that do not retry.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KAcRptGP() { }
         
