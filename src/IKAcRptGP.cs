@@ -16,7 +16,7 @@ namespace KAcRptGPBD
         /// <summary>
         /// Must be called first; it creates the channel that every other member uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
         #endregion
 
         # region int ProgramLogin

@@ -32,8 +32,8 @@ namespace KAcRptGPBD
         /// Endpoint arguments kept so InicializaServer can recreate the channel without the caller
         /// supplying them again.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
         /// <summary>
         /// On a communication fault this reconnects, logs in again and retries once; a second
@@ -559,7 +559,7 @@ namespace KAcRptGPBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             {
                 throw new COMException(g_Txterror);
@@ -570,10 +570,10 @@ namespace KAcRptGPBD
         /// Inicialización del Servidor APPSERVER
         /// </summary>
         /// <remarks>Inicialización del Servidor APPSERVER</remarks>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
 
             if (com != null)
             {
@@ -581,7 +581,7 @@ namespace KAcRptGPBD
             }
 
             // The constructor arguments are passed through unchanged to ServiceWrapper.
-            com = new ServiceWrapper<ServiceReference.IKAcRptGPWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKAcRptGPWCF>(servidor, puerto).Channel;
         }
         # endregion
 

@@ -3,18 +3,18 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Builds the WCF client channel of contract T for the application server at valueA (host
-    /// name) and valueB (TCP port): net.tcp://{valueA}:{valueB}/{typeof(T).Name}.
+    /// Builds the WCF client channel of contract T for the application server at servidor (host
+    /// name) and puerto (TCP port): net.tcp://{servidor}:{puerto}/{typeof(T).Name}.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string puerto)
         {
             // net.tcp gives the session that the contract requires.
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            EndpointAddress address = new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name);
             Channel = new ChannelFactory<T>(binding, address).CreateChannel();
         }
     }
