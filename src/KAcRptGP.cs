@@ -293,7 +293,7 @@ namespace KAcRptGPBD
                 object[] p_data_in_temp = (object[])p_data_in;
                 object[] p_data_out_temp;
                 int lint_resultado = com.ProgramLogin(p_data_in_temp, out p_data_out_temp, out p_txtError);
-                p_data_out = (object)p_data_out_temp;
+                p_data_out = p_data_out_temp;
                 return lint_resultado;
             }
             catch (FaultException Err)
@@ -424,7 +424,7 @@ namespace KAcRptGPBD
 
                 com.BuscarPathProgramaArreglo(pArrPrograma_temp, pStParams, pStTipUsua, pStCodUsua, out  pDataOUT_temp);
 
-                pDataOUT = (object)pDataOUT_temp;
+                pDataOUT = pDataOUT_temp;
             }
             catch (FaultException Err)
             {
@@ -449,13 +449,7 @@ namespace KAcRptGPBD
 
             try
             {
-                object[] pDataIN_temp;
-
-                pDataIN_temp = (object[])pDataIN;
-
-                int lint_resultado = com.GenerarRMT(pDataIN_temp);
-
-                return lint_resultado;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException Err)
             {
@@ -516,7 +510,7 @@ namespace KAcRptGPBD
                 object[] pDataIN_temp = (object[])pDataIN;
                 object[] pDataOUT_temp;
                 int lint_resultado = com.EjecutarSQL(pDataIN_temp, out pDataOUT_temp, out pStError);
-                pDataOUT = (object)pDataOUT_temp;
+                pDataOUT = pDataOUT_temp;
                 return lint_resultado;
             }
             catch (FaultException Err)
@@ -529,7 +523,7 @@ namespace KAcRptGPBD
                 object[] pDataIN_temp = (object[])pDataIN;
                 object[] pDataOUT_temp;
                 int lint_resultado = com.EjecutarSQL(pDataIN_temp, out pDataOUT_temp, out pStError);
-                pDataOUT = (object)pDataOUT_temp;
+                pDataOUT = pDataOUT_temp;
                 return lint_resultado;
             }
             catch (TimeoutException Err)
